@@ -1,0 +1,12 @@
+namespace LANNOLIX.CardShaders
+{
+    public class ErrorCodes
+    {
+        public enum ErrorCode
+        {
+            Success,
+            MissingBundle,
+            MissingKeyObject
+        }
+    }
+}
