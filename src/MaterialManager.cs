@@ -289,7 +289,7 @@ namespace LANNOLIX.CardShaders
                 material = GetOrCreateNonHoloMaterial();
             }
 
-            if (material)
+            if (material && shader)
             {
                 material.shader = shader;
             }
@@ -457,7 +457,7 @@ namespace LANNOLIX.CardShaders
                 material = GetOrCreateNonHoloMaterial();
             }
 
-            if (material)
+            if (material && shader)
             {
                 material.shader = shader;
             }
