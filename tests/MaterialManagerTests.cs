@@ -6,7 +6,7 @@ namespace LANNOLIX.CardShaders.Tests
 {
     public class MaterialManagerTests
     {
-        private const string Color = "_CardColorDiffuse", Etch = "_CardEtch", Whiteplate = "_CardWhitePlateMask";
+        private static readonly string Color = LANNOLIXCardMaterialManifest.ColorTextureID, Etch = LANNOLIXCardMaterialManifest.EtchTextureID, Whiteplate = LANNOLIXCardMaterialManifest.WhiteplateTextureID;
 
         private static MaterialManager Manager { get { return MaterialManager.Instance; } }
 
