@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
-using LANNOLIX.CardShaders;
 using UnityEngine;
 using Xunit;
 
