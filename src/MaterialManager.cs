@@ -280,7 +280,7 @@ namespace LANNOLIX.CardShaders
 
                 // Stored so later cards using this shader get the same material from
                 // GetLoadedCardMaterial.
-                _materialsForShaders[sanitizedShaderName] = material;
+                _materialsForShaders[cardManifest.ShaderAsset] = material;
             }
             else
             {

@@ -1,3 +1,4 @@
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 using static LANNOLIX.CardShaders.Tests.Cards;
@@ -90,6 +91,13 @@ namespace LANNOLIX.CardShaders.Tests
             Assert.Same(first.sharedMaterials[0], second.sharedMaterials[1]);
             Assert.Same(kept, second.sharedMaterials[0]);
             Assert.Same(kept, second.sharedMaterials[2]);
+
+            // A manifest from an older bundle names the built-in "Standard" shader.
+            var old = CardBundle("old", nonFoilShader);
+            typeof(LANNOLIXCardMaterialManifest).GetField("_s", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(old.LoadAsset<LANNOLIXCardMaterialManifest>("MaterialManifest"), "Standard");
+            Manager.UpdateMaterial(first, old);
+            Manager.UpdateMaterial(second, old);
+            Assert.Same(first.sharedMaterials[0], second.sharedMaterials[1]);
         }
 
         [Fact]
