@@ -562,9 +562,7 @@ namespace LANNOLIX.CardShaders
             MaterialUpdateRequest materialUpdateRequest,
             LANNOLIXCardMaterialManifest cardManifest)
         {
-            // Cleared for the same reason as in PrepareMaterialPropertyBlock. Unknown versions
-            // also fall back to the default layout.
-            _materialPropertyBlock.Clear();
+            // Unknown versions also fall back to the default layout.
             switch (cardManifest.Version)
             {
                 case 0: // V-Oldest
@@ -583,7 +581,8 @@ namespace LANNOLIX.CardShaders
         private IEnumerator DefaultPreparationCo(MaterialUpdateRequest materialUpdateRequest, LANNOLIXCardMaterialManifest cardManifest)
         {
             // All loads finish before any texture is written. A texture that fails to load is
-            // skipped, not set to null.
+            // skipped, not set to null. The shared block is cleared only after the loads, so
+            // another card updated meanwhile leaves none of its textures in it.
             Texture2D colorTexture = null;
             if (!string.IsNullOrEmpty(cardManifest.ColorTexture))
             {
@@ -627,6 +626,7 @@ namespace LANNOLIX.CardShaders
                 }
             }
 
+            _materialPropertyBlock.Clear();
             if (colorTexture != null)
             {
                 _materialPropertyBlock.SetTexture(LANNOLIXCardMaterialManifest.ColorTextureID, colorTexture);

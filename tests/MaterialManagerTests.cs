@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -45,10 +46,24 @@ namespace LANNOLIX.CardShaders.Tests
             var card = CardBundle("card1", holoShader);
             var request = new MaterialManager.MaterialUpdateRequest { meshRenderer = Renderer(), cardBundle = card };
 
+            // A plain card without etch starts first and waits on its texture loads while card1 runs.
+            var plain = new MaterialManager.MaterialUpdateRequest { meshRenderer = Renderer(), cardBundle = new AssetBundle("plain", new Texture2D(1, 1) { name = "plain" }) };
+            var routine = Manager.UpdateMaterialCo(plain);
+            routine.MoveNext(); // loads the card material
+            routine.MoveNext();
+            var prepare = (IEnumerator)routine.Current;
+            prepare.MoveNext();
+            var loads = (IEnumerator)prepare.Current;
+            loads.MoveNext();
+
             Run(Manager.UpdateMaterialCo(request));
+            Run(loads);
+            Run(prepare);
+            Run(routine);
 
             Assert.Equal(0, request.error);
             AssertDressed(request.meshRenderer, card, holoShader);
+            Assert.Null(Property(plain.meshRenderer, Etch));
         }
 
         [Fact]
