@@ -91,7 +91,7 @@ namespace LANNOLIX.CardShaders
             {
                 if (_shaderKey.TryGetShaderName(i, out var shaderName))
                 {
-                    if(!TryGetShader(shaderName, out var shader))
+                    if(!TryGetShader(shaderName, out _))
                     {
                         Debug.LogError("Failed To pre load Shader :  " + shaderName);
                     }
